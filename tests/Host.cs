@@ -1,0 +1,26 @@
+using UnityEngine;
+using Xunit;
+using RusckoMod = TheRusckoRestorationProject.TheRusckoRestorationProject;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>The host's part, as the example plays it: the game's scene, then the loader's calls.</summary>
+static class Host
+{
+	public static RusckoMod Start(bool newGame = true)
+	{
+		GameScene.Build();
+		var mod = new RusckoMod();
+		if (newGame) mod.OnNewGame();
+		mod.OnLoad();
+		Engine.Run(0.5f);
+		return mod;
+	}
+
+	/// <summary>Saves, then loads that save into a fresh scene.</summary>
+	public static RusckoMod SaveAndLoad(RusckoMod mod)
+	{
+		mod.OnSave();
+		return Start(newGame: false);
+	}
+}
