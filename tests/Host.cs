@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using Xunit;
 using RusckoMod = TheRusckoRestorationProject.TheRusckoRestorationProject;
@@ -7,9 +8,10 @@ using RusckoMod = TheRusckoRestorationProject.TheRusckoRestorationProject;
 /// <summary>The host's part, as the example plays it: the game's scene, then the loader's calls.</summary>
 static class Host
 {
-	public static RusckoMod Start(bool newGame = true)
+	public static RusckoMod Start(bool newGame = true, Action beforeLoad = null)
 	{
 		GameScene.Build();
+		beforeLoad?.Invoke();
 		var mod = new RusckoMod();
 		if (newGame) mod.OnNewGame();
 		mod.OnLoad();

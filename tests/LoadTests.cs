@@ -1,5 +1,5 @@
 using System.IO;
-using HutongGames.PlayMaker;
+using System.Linq;
 using TheRusckoRestorationProject;
 using UnityEngine;
 using Xunit;
@@ -18,5 +18,45 @@ public class LoadTests
 		Assert.Equal(0, save.fleetariDay);
 		Assert.Equal(1, save.frontInteriorLightState);
 		Assert.Equal(new SaveData().rackPosition.ToString(), save.rackPosition.ToString());
+	}
+
+	[Fact]
+	public void LoadSetsUpTheShopTheInspectionAndTheVan()
+	{
+		Host.Start();
+		var shop = GameObject.Find("REPAIRSHOP/RUSCKORESTORATION");
+		Assert.NotNull(shop.GetComponent<FleetariRusckoService>());
+		Assert.NotNull(shop.transform.GetChild(0).GetComponent<PosterHandler>());
+		Assert.False(GameScene.Fleetari.transform.Find("Key(Clone)").gameObject.activeSelf);
+		Assert.NotNull(GameObject.Find("INSPECTION/RUSCKOINSPECTION").GetComponent<LindellInspectionService>());
+		var plates = Resources.FindObjectsOfTypeAll<GameObject>().Where(o => o.name == "Register Plate(Clone)").ToList();
+		Assert.Equal(2, plates.Count);
+		Assert.All(plates, plate => Assert.False(plate.activeSelf));
+		Assert.Equal(new[] { "ruscko_gauges", "ruscko_gauges_lit" }, TheRusckoRestorationProject.TheRusckoRestorationProject.gaugeMaterialDictionary.Keys.OrderBy(k => k));
+		Assert.NotNull(GameScene.Van.GetComponent<HiveRemover>());
+		Assert.Null(GameScene.Van.GetComponent<RusckoRestoration>());
+	}
+
+	[Fact]
+	public void LoadAfterTheKeysWerePickedUpRestoresTheVanInstead()
+	{
+		GameScene.Build();
+		SaveUtility.WriteFile(new SaveData { keysPickedup = true, restorationDone = true });
+		Host.Start(newGame: false);
+		Assert.Null(GameObject.Find("RUSCKORESTORATION").GetComponent<FleetariRusckoService>());
+		Assert.NotNull(GameScene.Van.GetComponent<RusckoRestoration>());
+	}
+
+	[Fact]
+	public void TheNestHidesWhenTheHiveEntersState2OrAtLoadWhenTheWaspsAreDead()
+	{
+		Host.Start();
+		Assert.True(GameScene.Van.transform.Find("WaspHive/Nest").gameObject.activeSelf);
+		GameScene.WaspHive.SendEvent("KILL");
+		Assert.False(GameScene.Van.transform.Find("WaspHive/Nest").gameObject.activeSelf);
+
+		Host.Start(beforeLoad: () => GameScene.WaspHive.FsmVariables.GetFsmBool("WaspHive").Value = true);
+		Assert.False(GameScene.Van.transform.Find("WaspHive/Nest").gameObject.activeSelf);
+		Assert.Null(GameScene.Van.GetComponent<HiveRemover>());
 	}
 }

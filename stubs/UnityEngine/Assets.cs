@@ -238,9 +238,13 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>Writes to the player's log, Player.log in the persistent data folder, as the engine does.</summary>
 	public static class Debug
 	{
-		public static void LogError(object message) { Console.Error.WriteLine("[error] " + message); }
+		public static void LogError(object message)
+		{
+			File.AppendAllText(Path.Combine(Application.persistentDataPath, "Player.log"), message + Environment.NewLine);
+		}
 	}
 
 	public static class LayerMask

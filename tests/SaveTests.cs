@@ -1,0 +1,36 @@
+using TheRusckoRestorationProject;
+using UnityEngine;
+using Xunit;
+
+public class SaveTests
+{
+	[Fact]
+	public void WhatOnSaveWritesComesBackAtTheNextLoad()
+	{
+		GameScene.Build();
+		SaveUtility.WriteFile(new SaveData { keysPickedup = true, restorationDone = true, inspected = true, frontPlateInstalled = true });
+		var mod = Host.Start(newGame: false);
+		var van = GameScene.Van.GetComponent<RusckoRestoration>();
+		Player.Hold(van.roofRack, van.roofRack.GetComponent<RoofRackMagnet>().FittingPoint.transform.position);
+		Player.Click();
+		Player.Drop(van.roofRack);
+		var mattressPlace = new Vector3(1560f, 4f, 740f);
+		Player.Hold(van.rolledMattress, mattressPlace);
+		Player.Drop(van.rolledMattress);
+		Player.AimAt(van.frontInteriorLight, new Vector3(0, -0.4f, 0));
+		Player.Click(1);
+
+		Host.SaveAndLoad(mod);
+		van = GameScene.Van.GetComponent<RusckoRestoration>();
+		Assert.True(van.roofRack.GetComponent<RoofRackMagnet>().isFitted);
+		Assert.Equal("RoofrackPivot", van.roofRack.transform.parent.name);
+		Assert.False(van.rolledMattress.GetComponent<MattressMagnet>().isFitted);
+		Assert.Equal(mattressPlace.ToString(), van.rolledMattress.transform.position.ToString());
+		Assert.Equal(2, van.frontInteriorLight.GetComponent<RusckoInteriorLight>().lightState);
+		Assert.Equal(1, van.rearInteriorLight.GetComponent<RusckoInteriorLight>().lightState);
+		Assert.True(van.frontRegPlate.activeSelf);
+		Assert.False(van.rearRegPlate.activeSelf);
+		Assert.Null(GameObject.Find("RUSCKOINSPECTION").GetComponent<LindellInspectionService>());
+		Assert.Null(GameObject.Find("RUSCKORESTORATION").GetComponent<FleetariRusckoService>());
+	}
+}
