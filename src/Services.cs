@@ -41,6 +41,7 @@ namespace TheRusckoRestorationProject
 
             fleetariOrdered = saveData.fleetariOrdered;
             fleetariDay = saveData.fleetariDay;
+            waitOpen = saveData.fleetariWaitOpen;
             restorationDone = saveData.restorationDone;
 
             yardTrigger = gameObject.AddComponent<BoxCollider>();

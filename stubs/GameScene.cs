@@ -39,7 +39,7 @@ public static class GameScene
 		eyes.tag = "MainCamera";
 		eyes.AddComponent<Camera>();
 
-		BuildRepairShop();
+		BuildRepairShop(eyes);
 		Phone = Fsm(Obj(null, "YARD/Building/LIVINGROOM/Telephone/Logic/PhoneLogic"), "Ring");
 		Phone.FsmVariables.Add<FsmBool>("RepairReady");
 		Phone.AddState("Idle");
@@ -48,7 +48,7 @@ public static class GameScene
 		Engine.Frame();
 	}
 
-	static void BuildRepairShop()
+	static void BuildRepairShop(GameObject eyes)
 	{
 		RepairShop = Obj(null, "REPAIRSHOP", new Vector3(1500f, 4f, 700f));
 		Fleetari = Obj(RepairShop, "LOD/Office/Fleetari", new Vector3(6f, 0f, 6f));
@@ -62,7 +62,7 @@ public static class GameScene
 		Order = Fsm(Obj(RepairShop, "Order"), "Order");
 		var distance = Order.FsmVariables.Add<FsmFloat>("Distance");
 		var normalOrder = Order.FsmVariables.Add<FsmBool>("_Order");
-		Func<GetDistance> measure = () => new GetDistance { gameObject = Order.gameObject, target = Body, storeResult = distance };
+		Func<GetDistance> measure = () => new GetDistance { gameObject = Order.gameObject, target = eyes, storeResult = distance };
 		Func<SetBoolValue> noOrder = () => new SetBoolValue { boolVariable = normalOrder, boolValue = false };
 		Order.AddState("Wait for work", noOrder(), measure()).On("CALL", "Ferndale call");
 		Order.AddState("Ferndale call", measure()).On("FINISHED", "Ferndale wait");
@@ -226,6 +226,12 @@ public static class Player
 	}
 
 	public static void AimAt(GameObject target, Vector3 offset) { Aim(target.transform.position + offset, target.transform.position); }
+
+	/// <summary>Looks at the face of a flat thing, along its own up direction.</summary>
+	public static void AimAtFace(GameObject target, float distance)
+	{
+		AimAt(target, target.transform.rotation * new Vector3(0, distance, 0));
+	}
 
 	public static void Click(int button = 0) { Input.PressMouseButton(button); Engine.Frame(); }
 	public static void Use() { cInput.Press("Use"); Engine.Frame(); }
