@@ -65,6 +65,63 @@ static class Program
 		Console.WriteLine("Restored van: new body part " + GameScene.Van.transform.Find("PIVOT/ruscko_body/RusckoBody(Clone)").name
 			+ ", shift time " + drivetrain.shiftTime + ", front steering " + GameScene.Van.GetComponent<Axles>().frontAxle.leftWheel.maxSteeringAngle
 			+ ", power in 2nd gear at 2000 rpm " + drivetrain.powerMultiplier);
+
+		Console.WriteLine("== The restored van's parts");
+		Player.DriveVanTo(GameScene.VanHome);
+		var van = GameScene.Van.GetComponent<RusckoRestoration>();
+		var rack = van.roofRack.GetComponent<RoofRackMagnet>();
+		Player.Hold(van.roofRack, rack.FittingPoint.transform.position);
+		Console.WriteLine("Rack held at the roof, GUIassemble: " + Player.Gui("GUIassemble"));
+		Player.Click();
+		Player.Drop(van.roofRack);
+		Player.AimAt(van.roofRack, new Vector3(0, 0.5f, 0));
+		Console.WriteLine("Rack fitted: " + rack.isFitted + ", aimed at, GUIdisassemble: " + Player.Gui("GUIdisassemble"));
+		Player.Click(1);
+		Console.WriteLine("Right click; fitted: " + rack.isFitted + ", tag " + van.roofRack.tag + ", mass " + van.roofRack.GetComponent<Rigidbody>().mass);
+		var mattress = van.rolledMattress.GetComponent<MattressMagnet>();
+		Player.Hold(van.rolledMattress, mattress.FittingPoint.transform.position);
+		Player.Click();
+		Player.Drop(van.rolledMattress);
+		Console.WriteLine("Mattress fitted: " + mattress.isFitted + ", van's mattress and sleep shown: " + mattress.sleepObject.activeSelf);
+		Player.AimAt(mattress.FittingPoint, new Vector3(0, 0.4f, 0));
+		Player.Click(1);
+		Console.WriteLine("Right click; fitted: " + mattress.isFitted + ", mass " + van.rolledMattress.GetComponent<Rigidbody>().mass);
+
+		foreach (var (light, door) in new[] { (van.frontInteriorLight, "DriverDoors/doorl/door/Handle"), (van.rearInteriorLight, "RearDoor/doorear/door/Handle") })
+		{
+			Player.AimAt(light, new Vector3(0, -0.4f, 0));
+			Player.OpenDoor(door, true);
+			ShowLight(light, "door open");
+			Player.OpenDoor(door, false);
+			ShowLight(light, "door closed");
+			Player.Click(0);
+			ShowLight(light, "left click");
+			Player.Click(1);
+			Player.Click(1);
+			ShowLight(light, "right click twice");
+		}
+
+		var belt = GameScene.Van.transform.Find("LOD/ruscko_interior/RusckoSeatbelts(Clone)").gameObject;
+		var seatbelts = FsmVariables.GlobalVariables.FindFsmBool("PlayerSeatbeltsOn");
+		Player.SitInDriverSeat();
+		Player.AimAt(belt, new Vector3(0.3f, 0.3f, -0.3f));
+		Show("Seated, belt aimed at");
+		Player.Click();
+		Engine.Frame();
+		Show("Clicked; belt on " + seatbelts.Value + ", joint " + GameScene.Van.transform.Find("LOD/DriverHeadPivot").GetComponent<ConfigurableJoint>().breakForce);
+		Player.Click();
+		Engine.Frame();
+		Show("Clicked; belt on " + seatbelts.Value);
+		Player.Click();
+		Player.LeaveSeat();
+		Console.WriteLine("Fastened, then left the seat; closed belt shown: " + belt.transform.GetChild(1).gameObject.activeSelf);
+	}
+
+	static void ShowLight(GameObject light, string step)
+	{
+		Engine.Frame();
+		Console.WriteLine((light == GameScene.Van.GetComponent<RusckoRestoration>().frontInteriorLight ? "Front light, " : "Rear light, ") + step + ": \"" + Player.Interaction + "\", lit " + light.transform.GetChild(1).gameObject.activeSelf
+			+ ", _Intensity " + light.GetComponent<MeshRenderer>().sharedMaterials[2].GetFloat("_Intensity"));
 	}
 
 	static void Load(bool newGame)

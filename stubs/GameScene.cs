@@ -241,7 +241,7 @@ public static class Player
 	{
 		part.layer = LayerMask.NameToLayer("Wheel");
 		part.transform.position = position;
-		Engine.Frame();
+		Engine.Run(0.1f);
 	}
 
 	public static void Drop(GameObject part) { part.layer = LayerMask.NameToLayer("Parts"); }
