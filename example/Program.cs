@@ -1,6 +1,7 @@
 // The host's part, played by the stand-ins in stubs/: the game builds its scene, the loader calls the
 // mod as it does (OnNewGame, OnLoad, OnSave), the engine runs frames, and the player gives input.
 using System;
+using System.Linq;
 using HutongGames.PlayMaker;
 using TheRusckoRestorationProject;
 using UnityEngine;
@@ -115,6 +116,37 @@ static class Program
 		Player.Click();
 		Player.LeaveSeat();
 		Console.WriteLine("Fastened, then left the seat; closed belt shown: " + belt.transform.GetChild(1).gameObject.activeSelf);
+
+		Console.WriteLine("== The inspection and the register plates");
+		var inspection = GameObject.Find("RUSCKOINSPECTION");
+		var process = GameObject.Find("INSPECTION").transform.Find("Functions/InspectionProcess").gameObject;
+		Player.Money = 300f;
+		Player.DriveVanTo(GameScene.InspectionPlatform);
+		Player.AimAtFace(inspection.transform.GetChild(0).gameObject, 1f);
+		Engine.Run(0.2f);
+		Show("Van on the platform, poster aimed at");
+		Player.Click();
+		Show("Clicked short of money");
+		Player.Money = 400f;
+		Engine.Frame();
+		Show("With 400 MK");
+		Player.Click();
+		Console.WriteLine("Clicked; money " + Player.Money + ", normal inspection on: " + process.activeSelf);
+		Engine.Run(3.5f);
+		var plates = Resources.FindObjectsOfTypeAll<GameObject>().Where(o => o.name == "Register Plate(Clone)").ToArray();
+		Show("The officer's results; loose plates shown: " + plates.All(p => p.activeSelf));
+		Engine.Run(10f);
+		Console.WriteLine("10 s later; normal inspection on: " + process.activeSelf + ", service left: " + (inspection.GetComponent<LindellInspectionService>() != null));
+		var triggers = GameScene.Van.GetComponentsInChildren<PlateMagnet>(false);
+		for (int i = 0; i < triggers.Length; i++)
+		{
+			Player.Hold(plates[i], triggers[i].transform.position);
+			Console.Write("Plate held in its trigger, GUIassemble: " + Player.Gui("GUIassemble"));
+			Player.Click();
+			Engine.Run(1.1f);
+			Console.WriteLine("; clicked, loose plate left: " + (plates[i] != null) + ", trigger left: " + (triggers[i] != null));
+		}
+		Console.WriteLine("Plates on the van: front " + van.frontRegPlate.activeSelf + ", rear " + van.rearRegPlate.activeSelf);
 	}
 
 	static void ShowLight(GameObject light, string step)

@@ -83,13 +83,15 @@ public static class GameScene
 
 	static void BuildInspection()
 	{
+		// The officer inspects the car for a while, then gives the results.
 		var inspection = Obj(null, "INSPECTION", new Vector3(-1535f, 8f, 1261f));
 		Officer = Obj(inspection, "LOD/Officer", new Vector3(-3f, -4f, 0f));
 		OfficerFsm = Fsm(Obj(Officer, "Lindell"), "Inspection");
 		var results = OfficerFsm.FsmVariables.Add<FsmBool>("Results");
 		OfficerFsm.AddState("Idle");
+		OfficerFsm.AddState("Inspect", new Wait { time = new FsmFloat { Value = 3f } }).On("FINISHED", "Get results");
 		OfficerFsm.AddState("Get results", new SetBoolValue { boolVariable = results, boolValue = true }).On("FINISHED", "Idle");
-		OfficerFsm.AddGlobalTransition("GLOBALEVENT", "Get results");
+		OfficerFsm.AddGlobalTransition("GLOBALEVENT", "Inspect");
 		Obj(inspection, "Functions/InspectionProcess");
 		Obj(inspection, "Functions/Order");
 	}

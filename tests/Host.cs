@@ -8,15 +8,18 @@ using RusckoMod = TheRusckoRestorationProject.TheRusckoRestorationProject;
 /// <summary>The host's part, as the example plays it: the game's scene, then the loader's calls.</summary>
 static class Host
 {
+	/// <summary>The mod the last Start created.</summary>
+	public static RusckoMod Mod;
+
 	public static RusckoMod Start(bool newGame = true, Action beforeLoad = null)
 	{
 		GameScene.Build();
 		beforeLoad?.Invoke();
-		var mod = new RusckoMod();
-		if (newGame) mod.OnNewGame();
-		mod.OnLoad();
+		Mod = new RusckoMod();
+		if (newGame) Mod.OnNewGame();
+		Mod.OnLoad();
 		Engine.Run(0.5f);
-		return mod;
+		return Mod;
 	}
 
 	/// <summary>Saves, then loads that save into a fresh scene.</summary>
