@@ -1,4 +1,5 @@
 using System;
+using TheRusckoRestorationProject;
 using UnityEngine;
 using Xunit;
 using RusckoMod = TheRusckoRestorationProject.TheRusckoRestorationProject;
@@ -20,6 +21,16 @@ static class Host
 		Mod.OnLoad();
 		Engine.Run(0.5f);
 		return Mod;
+	}
+
+	/// <summary>Loads a save whose keys were picked up, which gives the restored van.</summary>
+	public static RusckoMod StartRestored(SaveData save = null)
+	{
+		GameScene.Build();
+		save = save ?? new SaveData();
+		save.keysPickedup = save.restorationDone = true;
+		SaveUtility.WriteFile(save);
+		return Start(newGame: false);
 	}
 
 	/// <summary>Saves, then loads that save into a fresh scene.</summary>

@@ -28,7 +28,7 @@ public class InspectionTests
 	[Fact]
 	public void APaidInspectionPassesTheVanAndShowsThePlates()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		AtThePoster(400f);
 		Assert.True(Player.Gui("GUIbuy"));
 		Assert.Equal("Ruscko Inspection: 325 MK", Player.Interaction);
@@ -55,7 +55,7 @@ public class InspectionTests
 		AtThePoster(400f);
 		Assert.False(Player.Gui("GUIbuy"));
 
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		Player.Money = 400f;
 		Player.AimAtFace(Poster, 1f);
 		Engine.Run(0.2f);
@@ -78,7 +78,7 @@ public class InspectionTests
 	[Fact]
 	public void AResultThatNoPaidOrderStartedGrantsNothing()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		GameScene.OfficerFsm.SendEvent("GLOBALEVENT");
 		Engine.Run(4f);
 		Assert.True(GameScene.OfficerFsm.FsmVariables.GetFsmBool("Results").Value);
@@ -89,7 +89,7 @@ public class InspectionTests
 	[Fact]
 	public void ALoosePlateHeldInItsTriggerIsFittedToTheVan()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		Inspect();
 		var van = GameScene.Van.GetComponent<RusckoRestoration>();
 		var front = GameScene.Van.GetComponentsInChildren<PlateMagnet>(false).Single(m => m.plate == van.frontRegPlate);
@@ -109,7 +109,7 @@ public class InspectionTests
 	[Fact]
 	public void AfterASaveFittedPlatesStayOnTheVanAndUnfittedOnesStayLoose()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		Inspect();
 		var van = GameScene.Van.GetComponent<RusckoRestoration>();
 		var rear = GameScene.Van.GetComponentsInChildren<PlateMagnet>(false).Single(m => m.plate == van.rearRegPlate);

@@ -40,9 +40,7 @@ public class LoadTests
 	[Fact]
 	public void LoadAfterTheKeysWerePickedUpRestoresTheVanInstead()
 	{
-		GameScene.Build();
-		SaveUtility.WriteFile(new SaveData { keysPickedup = true, restorationDone = true });
-		Host.Start(newGame: false);
+		Host.StartRestored();
 		Assert.Null(GameObject.Find("RUSCKORESTORATION").GetComponent<FleetariRusckoService>());
 		Assert.NotNull(GameScene.Van.GetComponent<RusckoRestoration>());
 	}

@@ -11,7 +11,7 @@ public class PartsTests
 	[Fact]
 	public void TheRoofRackFitsWhenHeldAtItsPointAndComesOffWithARightClick()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		var rack = Van.roofRack;
 		var magnet = rack.GetComponent<RoofRackMagnet>();
 		Assert.Equal(new SaveData().rackPosition.ToString(), rack.transform.position.ToString());
@@ -39,7 +39,7 @@ public class PartsTests
 	[Fact]
 	public void APartNotHeldIsNotFitted()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		var rack = Van.roofRack.GetComponent<RoofRackMagnet>();
 		var roll = Van.rolledMattress.GetComponent<MattressMagnet>();
 		rack.transform.position = rack.FittingPoint.transform.position;
@@ -54,7 +54,7 @@ public class PartsTests
 	[Fact]
 	public void TheMattressFitsInTheVanAndComesOffUnlessTheSleepPromptShows()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		var roll = Van.rolledMattress;
 		var magnet = roll.GetComponent<MattressMagnet>();
 		Player.Hold(roll, magnet.FittingPoint.transform.position);
@@ -86,7 +86,7 @@ public class PartsTests
 	[Fact]
 	public void TheInteriorLightsSwitchBetweenOnDoorOpenAndOff()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		var light = Van.frontInteriorLight;
 		var sound = light.GetComponent<AudioSource>();
 		var glow = light.GetComponent<MeshRenderer>().sharedMaterials[2];
@@ -120,7 +120,7 @@ public class PartsTests
 	[Fact]
 	public void TheLightSwitchsEndsNeitherMoveNorSound()
 	{
-		RestorationTests.LoadRestoredVan(new SaveData { frontInteriorLightState = 0 });
+		Host.StartRestored(new SaveData { frontInteriorLightState = 0 });
 		var light = Van.frontInteriorLight;
 		var component = light.GetComponent<RusckoInteriorLight>();
 		Player.AimAt(light, Above(-0.4f));
@@ -139,7 +139,7 @@ public class PartsTests
 	[Fact]
 	public void TheSeatbeltFastensAndOpensWhileSeatedAndOpensWhenTheDriverLeaves()
 	{
-		RestorationTests.LoadRestoredVan();
+		Host.StartRestored();
 		var belt = GameScene.Van.transform.Find("LOD/ruscko_interior/RusckoSeatbelts(Clone)").gameObject;
 		var joint = GameScene.Van.transform.Find("LOD/DriverHeadPivot").GetComponent<ConfigurableJoint>();
 		var seatbeltsOn = FsmVariables.GlobalVariables.FindFsmBool("PlayerSeatbeltsOn");

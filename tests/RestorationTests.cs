@@ -7,22 +7,13 @@ using RusckoMod = TheRusckoRestorationProject.TheRusckoRestorationProject;
 
 public class RestorationTests
 {
-	public static void LoadRestoredVan(SaveData save = null)
-	{
-		GameScene.Build();
-		save = save ?? new SaveData();
-		save.keysPickedup = save.restorationDone = true;
-		SaveUtility.WriteFile(save);
-		Host.Start(newGame: false);
-	}
-
 	static Transform Van => GameScene.Van.transform;
 	static string[] Materials(string path) { return Van.Find(path).GetComponent<MeshRenderer>().sharedMaterials.Select(m => m.name.Replace(" (Instance)", "")).ToArray(); }
 
 	[Fact]
 	public void TheRestoredVanHasItsNewPartsLooksAndHandling()
 	{
-		LoadRestoredVan();
+		Host.StartRestored();
 		foreach (var (path, part) in new[] { ("FuelFiller/OpenCap/fuel_filler_cap", "RusckoFuelCap"), ("LOD/ruscko_dash", "RusckoDashboard"),
 			("wheelRR/tire/hubcap 2", "RusckoHubcap"), ("PIVOT/ruscko_body", "RusckoBody"), ("RearDoor/doorear/door", "RusckoRearDoor") })
 		{
@@ -64,7 +55,7 @@ public class RestorationTests
 	[InlineData(3, 2000f, 1f)]
 	public void ThePowerMultiplierFollowsTheGearAndRpm(int gear, float rpm, float multiplier)
 	{
-		LoadRestoredVan();
+		Host.StartRestored();
 		var drivetrain = GameScene.Van.GetComponent<Drivetrain>();
 		drivetrain.gear = gear;
 		drivetrain.rpm = rpm;

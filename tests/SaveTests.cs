@@ -7,9 +7,7 @@ public class SaveTests
 	[Fact]
 	public void WhatOnSaveWritesComesBackAtTheNextLoad()
 	{
-		GameScene.Build();
-		SaveUtility.WriteFile(new SaveData { keysPickedup = true, restorationDone = true, inspected = true, frontPlateInstalled = true });
-		var mod = Host.Start(newGame: false);
+		var mod = Host.StartRestored(new SaveData { inspected = true, frontPlateInstalled = true });
 		var van = GameScene.Van.GetComponent<RusckoRestoration>();
 		Player.Hold(van.roofRack, van.roofRack.GetComponent<RoofRackMagnet>().FittingPoint.transform.position);
 		Player.Click();
