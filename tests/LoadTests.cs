@@ -46,6 +46,16 @@ public class LoadTests
 	}
 
 	[Fact]
+	public void AnUnreadableSaveLoadsTheDefaults()
+	{
+		GameScene.Build();
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, "TheRusckoRestorationProject.xml"), "<SaveData><keysPickedup>yes");
+		Host.Start(newGame: false);
+		Assert.NotNull(GameObject.Find("RUSCKORESTORATION").GetComponent<FleetariRusckoService>());
+		Assert.Null(GameScene.Van.GetComponent<RusckoRestoration>());
+	}
+
+	[Fact]
 	public void TheNestHidesWhenTheHiveEntersState2OrAtLoadWhenTheWaspsAreDead()
 	{
 		Host.Start();

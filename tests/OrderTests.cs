@@ -174,4 +174,29 @@ public class OrderTests
 		Engine.Run(1.1f);
 		Assert.NotNull(GameScene.Van.GetComponent<RusckoRestoration>());
 	}
+
+	[Fact]
+	public void AnOpenOrderAndAFinishedRestorationComeBackAtLoad()
+	{
+		var mod = Host.Start();
+		AtThePoster(40000f);
+		Player.Click();
+		Host.SaveAndLoad(mod);
+		Assert.True(Service.fleetariOrdered);
+		Assert.Equal(1, FsmVariables.GlobalVariables.FindFsmInt("PlayerKeyFerndale").Value);
+		Assert.False(GameScene.Van.transform.Find("LOD/Dashboard/Knobs/Ignition").gameObject.activeSelf);
+		Assert.Null(Poster.GetComponent<PosterHandler>());
+		Assert.True(Service.rusckoKey.activeSelf);
+		Player.Aim(GameScene.VanHome, GameScene.ShopYard);
+		GameScene.Order.SendEvent("CALL");
+		Assert.Equal(0f, Distance);
+
+		Player.Day = 2;
+		Engine.Run(1.1f);
+		Host.SaveAndLoad(Host.Mod);
+		Assert.NotNull(GameScene.Van.GetComponent<RusckoRestoration>());
+		Assert.True(GameScene.Phone.FsmVariables.GetFsmBool("RepairReady").Value);
+		Player.AimAt(Service.rusckoKey, new Vector3(0, 0.5f, 0.5f));
+		Assert.Equal("Pick up Ruscko Key", Player.Interaction);
+	}
 }
