@@ -113,7 +113,12 @@ namespace HutongGames.PlayMaker
 
 		public void SendEvent(string eventName)
 		{
-			if (!enabled || ActiveState == null) return;
+			if (enabled && ActiveState != null) Follow(eventName);
+		}
+
+		/// <summary>Moves along the active state's transition for the event, or else the global one.</summary>
+		void Follow(string eventName)
+		{
 			if (ActiveState.transitions.TryGetValue(eventName, out var target) || globalTransitions.TryGetValue(eventName, out target))
 				Enter(FsmStates.First(s => s.Name == target));
 		}
@@ -137,8 +142,7 @@ namespace HutongGames.PlayMaker
 		{
 			var eventName = raised ?? (ActiveState.Actions.All(a => !a.Enabled || a.Finished) ? "FINISHED" : null);
 			raised = null;
-			if (eventName != null && ActiveState.transitions.TryGetValue(eventName, out var target))
-				Enter(FsmStates.First(s => s.Name == target));
+			if (eventName != null) Follow(eventName);
 		}
 	}
 }

@@ -34,9 +34,9 @@ static class Host
 	}
 
 	/// <summary>Saves, then loads that save into a fresh scene.</summary>
-	public static RusckoMod SaveAndLoad(RusckoMod mod)
+	public static RusckoMod SaveAndLoad()
 	{
-		mod.OnSave();
+		Mod.OnSave();
 		return Start(newGame: false);
 	}
 }

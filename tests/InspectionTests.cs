@@ -8,6 +8,7 @@ public class InspectionTests
 	static GameObject Poster => GameObject.Find("RUSCKOINSPECTION").transform.GetChild(0).gameObject;
 	static LindellInspectionService Service => GameObject.Find("RUSCKOINSPECTION").GetComponent<LindellInspectionService>();
 	static GameObject[] LoosePlates => Resources.FindObjectsOfTypeAll<GameObject>().Where(o => o.name == "Register Plate(Clone)").ToArray();
+	static PlateMagnet TriggerFor(GameObject plate) { return GameScene.Van.GetComponentsInChildren<PlateMagnet>(false).Single(m => m.plate == plate); }
 	static GameObject Functions(string name) { return GameScene.Officer.transform.root.Find("Functions/" + name).gameObject; }
 
 	static void AtThePoster(float money)
@@ -92,7 +93,7 @@ public class InspectionTests
 		Host.StartRestored();
 		Inspect();
 		var van = GameScene.Van.GetComponent<RusckoRestoration>();
-		var front = GameScene.Van.GetComponentsInChildren<PlateMagnet>(false).Single(m => m.plate == van.frontRegPlate);
+		var front = TriggerFor(van.frontRegPlate);
 		var plate = LoosePlates[0];
 		Player.Hold(plate, front.transform.position);
 		Assert.True(Player.Gui("GUIassemble"));
@@ -112,16 +113,16 @@ public class InspectionTests
 		Host.StartRestored();
 		Inspect();
 		var van = GameScene.Van.GetComponent<RusckoRestoration>();
-		var rear = GameScene.Van.GetComponentsInChildren<PlateMagnet>(false).Single(m => m.plate == van.rearRegPlate);
+		var rear = TriggerFor(van.rearRegPlate);
 		Player.Hold(LoosePlates[0], rear.transform.position);
 		Player.Click();
 		Engine.Run(1.1f);
 
-		Host.SaveAndLoad(Host.Mod);
+		Host.SaveAndLoad();
 		van = GameScene.Van.GetComponent<RusckoRestoration>();
 		Assert.True(van.rearRegPlate.activeSelf);
 		Assert.False(van.frontRegPlate.activeSelf);
-		Assert.Single(GameScene.Van.GetComponentsInChildren<PlateMagnet>(false), m => m.plate == van.frontRegPlate);
+		Assert.NotNull(TriggerFor(van.frontRegPlate));
 		Assert.Single(LoosePlates);
 		Assert.True(LoosePlates[0].activeSelf);
 		Assert.Null(Service);

@@ -149,7 +149,7 @@ public class OrderTests
 	[Fact]
 	public void ADueDayPassedWhileFleetariIsAwayCompletesOnHisReturnAlsoAfterALoad()
 	{
-		var mod = Host.Start();
+		Host.Start();
 		AtThePoster(40000f);
 		Player.Click();
 		GameScene.Fleetari.SetActive(false);
@@ -162,13 +162,13 @@ public class OrderTests
 		Engine.Run(1.1f);
 		Assert.NotNull(GameScene.Van.GetComponent<RusckoRestoration>());
 
-		mod = Host.Start();
+		Host.Start();
 		AtThePoster(40000f);
 		Player.Click();
 		GameScene.Fleetari.SetActive(false);
 		Player.Day = 2;
 		Engine.Run(1.1f);
-		Host.SaveAndLoad(mod);
+		Host.SaveAndLoad();
 		Assert.Null(GameScene.Van.GetComponent<RusckoRestoration>());
 		Player.Day = 3;
 		Engine.Run(1.1f);
@@ -178,10 +178,10 @@ public class OrderTests
 	[Fact]
 	public void AnOpenOrderAndAFinishedRestorationComeBackAtLoad()
 	{
-		var mod = Host.Start();
+		Host.Start();
 		AtThePoster(40000f);
 		Player.Click();
-		Host.SaveAndLoad(mod);
+		Host.SaveAndLoad();
 		Assert.True(Service.fleetariOrdered);
 		Assert.Equal(1, FsmVariables.GlobalVariables.FindFsmInt("PlayerKeyFerndale").Value);
 		Assert.False(GameScene.Van.transform.Find("LOD/Dashboard/Knobs/Ignition").gameObject.activeSelf);
@@ -193,7 +193,7 @@ public class OrderTests
 
 		Player.Day = 2;
 		Engine.Run(1.1f);
-		Host.SaveAndLoad(Host.Mod);
+		Host.SaveAndLoad();
 		Assert.NotNull(GameScene.Van.GetComponent<RusckoRestoration>());
 		Assert.True(GameScene.Phone.FsmVariables.GetFsmBool("RepairReady").Value);
 		Player.AimAt(Service.rusckoKey, new Vector3(0, 0.5f, 0.5f));

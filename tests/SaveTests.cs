@@ -7,7 +7,7 @@ public class SaveTests
 	[Fact]
 	public void WhatOnSaveWritesComesBackAtTheNextLoad()
 	{
-		var mod = Host.StartRestored(new SaveData { inspected = true, frontPlateInstalled = true });
+		Host.StartRestored(new SaveData { inspected = true, frontPlateInstalled = true });
 		var van = GameScene.Van.GetComponent<RusckoRestoration>();
 		Player.Hold(van.roofRack, van.roofRack.GetComponent<RoofRackMagnet>().FittingPoint.transform.position);
 		Player.Click();
@@ -18,7 +18,7 @@ public class SaveTests
 		Player.AimAt(van.frontInteriorLight, new Vector3(0, -0.4f, 0));
 		Player.Click(1);
 
-		Host.SaveAndLoad(mod);
+		Host.SaveAndLoad();
 		van = GameScene.Van.GetComponent<RusckoRestoration>();
 		Assert.True(van.roofRack.GetComponent<RoofRackMagnet>().isFitted);
 		Assert.Equal("RoofrackPivot", van.roofRack.transform.parent.name);
