@@ -52,21 +52,20 @@ namespace UnityEngine
             return true;
         }
 
-        internal bool Overlaps(Collider other)
+        internal static bool Overlaps((Vector3 min, Vector3 max) a, (Vector3 min, Vector3 max) b)
         {
-            Bounds(out var min, out var max);
-            other.Bounds(out var otherMin, out var otherMax);
             for (int axis = 0; axis < 3; axis++)
-                if (max[axis] < otherMin[axis] || otherMax[axis] < min[axis]) return false;
+                if (a.max[axis] < b.min[axis] || b.max[axis] < a.min[axis]) return false;
             return true;
         }
 
-        void Bounds(out Vector3 min, out Vector3 max)
+        /// <summary>The world box around this collider.</summary>
+        internal (Vector3 min, Vector3 max) Bounds()
         {
             var corners = Enumerable.Range(0, 8).Select(i => transform.TransformPoint(new Vector3(
                 (i & 1) == 0 ? LocalMin.x : LocalMax.x, (i & 2) == 0 ? LocalMin.y : LocalMax.y, (i & 4) == 0 ? LocalMin.z : LocalMax.z))).ToList();
-            min = new Vector3(corners.Min(c => c.x), corners.Min(c => c.y), corners.Min(c => c.z));
-            max = new Vector3(corners.Max(c => c.x), corners.Max(c => c.y), corners.Max(c => c.z));
+            return (new Vector3(corners.Min(c => c.x), corners.Min(c => c.y), corners.Min(c => c.z)),
+                new Vector3(corners.Max(c => c.x), corners.Max(c => c.y), corners.Max(c => c.z)));
         }
 
         internal static bool BoxRaycast(Vector3 min, Vector3 max, Vector3 origin, Vector3 direction, out float distance)
@@ -161,10 +160,11 @@ namespace UnityEngine
         internal static void Step()
         {
             var colliders = Engine.SceneComponents<Collider>().Where(c => c.enabled).ToList();
+            var bounds = colliders.Select(c => c.Bounds()).ToList();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
-                    if ((colliders[i].isTrigger || colliders[j].isTrigger) && colliders[i].Overlaps(colliders[j]))
+                    if ((colliders[i].isTrigger || colliders[j].isTrigger) && Collider.Overlaps(bounds[i], bounds[j]))
                         now.Add((colliders[i], colliders[j]));
             foreach (var pair in now)
                 Message(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
