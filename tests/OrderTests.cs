@@ -21,6 +21,14 @@ public class OrderTests
         Engine.Run(0.2f);
     }
 
+    /// <summary>A new game in which the restoration is ordered.</summary>
+    static void Order()
+    {
+        Host.Start();
+        AtThePoster(40000f);
+        Player.Click();
+    }
+
     [Fact]
     public void OrderingWithTheMoneyPlacesTheOrderAndLendsTheFerndale()
     {
@@ -122,9 +130,7 @@ public class OrderTests
     [Fact]
     public void OnTheDueDayTheVanIsRestoredAndTheKeyEndsTheLoan()
     {
-        Host.Start();
-        AtThePoster(40000f);
-        Player.Click();
+        Order();
         Player.Day = 1;
         Engine.Run(2f);
         Assert.Null(GameScene.Van.GetComponent<RusckoRestoration>());
@@ -149,9 +155,7 @@ public class OrderTests
     [Fact]
     public void ADueDayPassedWhileFleetariIsAwayCompletesOnHisReturnAlsoAfterALoad()
     {
-        Host.Start();
-        AtThePoster(40000f);
-        Player.Click();
+        Order();
         GameScene.Fleetari.SetActive(false);
         Player.Day = 2;
         Engine.Run(1.1f);
@@ -162,9 +166,7 @@ public class OrderTests
         Engine.Run(1.1f);
         Assert.NotNull(GameScene.Van.GetComponent<RusckoRestoration>());
 
-        Host.Start();
-        AtThePoster(40000f);
-        Player.Click();
+        Order();
         GameScene.Fleetari.SetActive(false);
         Player.Day = 2;
         Engine.Run(1.1f);
@@ -178,9 +180,7 @@ public class OrderTests
     [Fact]
     public void AnOpenOrderAndAFinishedRestorationComeBackAtLoad()
     {
-        Host.Start();
-        AtThePoster(40000f);
-        Player.Click();
+        Order();
         Host.SaveAndLoad();
         Assert.True(Service.fleetariOrdered);
         Assert.Equal(1, FsmVariables.GlobalVariables.FindFsmInt("PlayerKeyFerndale").Value);
