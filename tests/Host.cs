@@ -26,7 +26,6 @@ static class Host
     /// <summary>Loads a save whose keys were picked up, which gives the restored van.</summary>
     public static RusckoMod StartRestored(SaveData save = null)
     {
-        GameScene.Build();
         save = save ?? new SaveData();
         save.keysPickedup = save.restorationDone = true;
         SaveUtility.WriteFile(save);

@@ -9,7 +9,6 @@ public class LoadTests
     [Fact]
     public void NewGameWritesTheDefaults()
     {
-        GameScene.Build();
         SaveUtility.WriteFile(new SaveData { keysPickedup = true, fleetariDay = 4 });
         new TheRusckoRestorationProject.TheRusckoRestorationProject().OnNewGame();
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "TheRusckoRestorationProject.xml")));
@@ -48,7 +47,6 @@ public class LoadTests
     [Fact]
     public void AnUnreadableSaveLoadsTheDefaults()
     {
-        GameScene.Build();
         File.WriteAllText(Path.Combine(Application.persistentDataPath, "TheRusckoRestorationProject.xml"), "<SaveData><keysPickedup>yes");
         Host.Start(newGame: false);
         Assert.NotNull(GameObject.Find("RUSCKORESTORATION").GetComponent<FleetariRusckoService>());
