@@ -59,10 +59,14 @@ namespace TheRusckoRestorationProject
             {
                 drivingModeActive = playerDriveParent.childCount != 0;
 
-                // Leaving the seat while fastened unbuckles the belt and flips both models back.
+                // Leaving the seat while fastened unbuckles the belt, flips both models back and
+                // returns the joint to its open break force.
                 if (!drivingModeActive && fastened)
                 {
                     fastened = false;
+                    playerSeatbelt.Value = false;
+                    drivingModePivot.GetComponent<ConfigurableJoint>().breakForce = 300;
+                    drivingModePivot.GetComponent<ConfigurableJoint>().breakTorque = 300;
                     seatbeltOpen.SetActive(!seatbeltOpen.activeSelf);
                     seatbeltClosed.SetActive(!seatbeltClosed.activeSelf);
                     seatbeltAudio.PlayOneShot(releaseSeatbelt);

@@ -55,18 +55,21 @@ namespace TheRusckoRestorationProject
                 ns.Add("", "");
                 // StreamWriter truncates an existing file; if serialising fails midway the old
                 // save is already lost.
-                StreamWriter writer = new StreamWriter(path);
-                XmlWriterSettings settings = new XmlWriterSettings()
+                using (StreamWriter writer = new StreamWriter(path))
                 {
-                    Indent = true,
-                    IndentChars = "    ",
-                    NewLineOnAttributes = false,
-                    OmitXmlDeclaration = true,
-                };
-                XmlWriter xmlWriter = XmlWriter.Create(writer, settings);
-                serializer.Serialize(xmlWriter, saveData, ns);
-                // Closing the XmlWriter flushes the output; without it the file can be left empty.
-                xmlWriter.Close();
+                    XmlWriterSettings settings = new XmlWriterSettings()
+                    {
+                        Indent = true,
+                        IndentChars = "    ",
+                        NewLineOnAttributes = false,
+                        OmitXmlDeclaration = true,
+                    };
+                    XmlWriter xmlWriter = XmlWriter.Create(writer, settings);
+                    serializer.Serialize(xmlWriter, saveData, ns);
+                    // Closing the XmlWriter flushes the output; without it the file can be left
+                    // empty.
+                    xmlWriter.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -86,8 +89,11 @@ namespace TheRusckoRestorationProject
                 if (File.Exists(path))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(T));
-                    XmlReader reader = XmlReader.Create(new StreamReader(path));
-                    return serializer.Deserialize(reader) as SaveData;
+                    using (StreamReader stream = new StreamReader(path))
+                    {
+                        XmlReader reader = XmlReader.Create(stream);
+                        return serializer.Deserialize(reader) as SaveData;
+                    }
                 }
                 else
                 {

@@ -156,6 +156,8 @@ namespace TheRusckoRestorationProject
                     if (cInput.GetButtonDown("Use") || Input.GetMouseButtonDown(0))
                     {
                         interactionOn = false;
+                        guiUse.Value = false;
+                        guiInteraction.Value = "";
                         loanFerndale = false;
                         repairReady.Value = false;
                         rusckoKey.SetActive(false);
@@ -370,8 +372,7 @@ namespace TheRusckoRestorationProject
                     guiInteraction.Value = "";
                     playerMoney.Value -= 325f;
                     // The normal Satsuma inspection and order objects are switched off so that
-                    // only the Ruscko job runs. The inspection object comes back 10 seconds after
-                    // the result, but the order object is left off.
+                    // only the Ruscko job runs. Both come back 10 seconds after the result.
                     satsumaInspection.SetActive(false);
                     satsumaOrder.SetActive(false);
                     lindellFSM.SendEvent("GLOBALEVENT");
@@ -440,6 +441,7 @@ namespace TheRusckoRestorationProject
         {
             yield return new WaitForSeconds(10f);
             satsumaInspection.SetActive(true);
+            satsumaOrder.SetActive(true);
             Destroy(this);
         }
     }

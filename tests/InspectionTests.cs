@@ -46,6 +46,7 @@ public class InspectionTests
         Assert.False(Functions("InspectionProcess").activeSelf);
         Engine.Run(1f);
         Assert.True(Functions("InspectionProcess").activeSelf);
+        Assert.True(Functions("Order").activeSelf);
         Assert.Null(Service);
     }
 

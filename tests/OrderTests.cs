@@ -146,6 +146,8 @@ public class OrderTests
         Player.Use();
         Engine.Frame();
         Assert.Null(GameObject.Find("RUSCKORESTORATION").GetComponent<FleetariRusckoService>());
+        Assert.False(Player.Gui("GUIuse"));
+        Assert.Equal("", Player.Interaction);
         Assert.False(GameScene.Phone.FsmVariables.GetFsmBool("RepairReady").Value);
         Assert.False(key.activeSelf);
         Assert.True(GameScene.Van.transform.Find("LOD/Dashboard/Knobs/Ignition").gameObject.activeSelf);

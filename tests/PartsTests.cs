@@ -165,6 +165,8 @@ public class PartsTests
         Player.Click();
         Player.LeaveSeat();
         Assert.Equal((true, false), (belt.transform.GetChild(0).gameObject.activeSelf, belt.transform.GetChild(1).gameObject.activeSelf));
+        Assert.False(seatbeltsOn.Value);
+        Assert.Equal((300f, 300f), (joint.breakForce, joint.breakTorque));
         Player.SitInDriverSeat();
         Player.AimAt(belt, new Vector3(0.3f, 0.3f, -0.3f));
         Assert.Equal(" Fasten seatbelt ", Player.Interaction);

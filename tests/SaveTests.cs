@@ -1,3 +1,4 @@
+using System.IO;
 using TheRusckoRestorationProject;
 using UnityEngine;
 using Xunit;
@@ -19,6 +20,7 @@ public class SaveTests
         Player.Click(1);
 
         Host.SaveAndLoad();
+        Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget?.EndsWith("TheRusckoRestorationProject.xml") == true);
         van = GameScene.Van.GetComponent<RusckoRestoration>();
         Assert.True(van.roofRack.GetComponent<RoofRackMagnet>().isFitted);
         Assert.Equal("RoofrackPivot", van.roofRack.transform.parent.name);
