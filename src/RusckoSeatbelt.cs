@@ -65,8 +65,9 @@ namespace TheRusckoRestorationProject
                 {
                     fastened = false;
                     playerSeatbelt.Value = false;
-                    drivingModePivot.GetComponent<ConfigurableJoint>().breakForce = 300;
-                    drivingModePivot.GetComponent<ConfigurableJoint>().breakTorque = 300;
+                    ConfigurableJoint joint = drivingModePivot.GetComponent<ConfigurableJoint>();
+                    joint.breakForce = 300;
+                    joint.breakTorque = 300;
                     seatbeltOpen.SetActive(!seatbeltOpen.activeSelf);
                     seatbeltClosed.SetActive(!seatbeltClosed.activeSelf);
                     seatbeltAudio.PlayOneShot(releaseSeatbelt);
