@@ -15,6 +15,7 @@ namespace TheRusckoRestorationProject
 
         public bool isFitted = false;
         bool mouseOver = false;
+        Collider fittingCollider;
 
         public Collider partCollider;
         public GameObject FittingPoint;
@@ -65,6 +66,13 @@ namespace TheRusckoRestorationProject
                     GUIdisassemble.Value = false;
                 }
             }
+            // Trigger messages come only on physics steps, which some frames lack, so the click
+            // that fits the part held in the fitting point is read here.
+            else if (fittingCollider != null && gameObject.layer == LayerMask.NameToLayer("Wheel") && Input.GetMouseButtonDown(0))
+            {
+                Attach(fittingCollider);
+                GUIassemble.Value = false;
+            }
         }
 
         void OnTriggerStay(Collider other)
@@ -73,11 +81,7 @@ namespace TheRusckoRestorationProject
             if (!isFitted && other.gameObject == FittingPoint && gameObject.layer == LayerMask.NameToLayer("Wheel"))
             {
                 GUIassemble.Value = true;
-                if (Input.GetMouseButtonDown(0))
-                {
-                    Attach(other);
-                    GUIassemble.Value = false;
-                }
+                fittingCollider = other;
             }
         }
 
@@ -86,6 +90,7 @@ namespace TheRusckoRestorationProject
             if (other.gameObject == FittingPoint)
             {
                 GUIassemble.Value = false;
+                fittingCollider = null;
             }
         }
 

@@ -503,6 +503,7 @@ namespace TheRusckoRestorationProject
         private FsmString guiInteraction;
         public bool isFitted;
         private bool mouseOver;
+        private Collider fittingCollider;
         public Collider partCollider;
         public GameObject FittingPoint;
         public AudioSource Sound;
@@ -543,6 +544,13 @@ namespace TheRusckoRestorationProject
                     GUIdisassemble.Value = false;
                 }
             }
+            // Trigger messages come only on physics steps, which some frames lack, so the click
+            // that fits the part held in the fitting point is read here.
+            else if (fittingCollider != null && gameObject.layer == LayerMask.NameToLayer("Wheel") && Input.GetMouseButtonDown(0))
+            {
+                Attach(fittingCollider);
+                GUIassemble.Value = false;
+            }
         }
 
         void OnTriggerStay(Collider other)
@@ -552,12 +560,7 @@ namespace TheRusckoRestorationProject
             if (!isFitted && other.gameObject == FittingPoint && gameObject.layer == LayerMask.NameToLayer("Wheel"))
             {
                 GUIassemble.Value = true;
-
-                if (Input.GetMouseButtonDown(0))
-                {
-                    Attach(other);
-                    GUIassemble.Value = false;
-                }
+                fittingCollider = other;
             }
         }
 
@@ -566,6 +569,7 @@ namespace TheRusckoRestorationProject
             if (other.gameObject == FittingPoint)
             {
                 GUIassemble.Value = false;
+                fittingCollider = null;
             }
         }
 
@@ -633,6 +637,7 @@ namespace TheRusckoRestorationProject
         public bool isFitted;
         private FsmBool GUIassemble;
         private AudioSource Sound;
+        private Collider heldPlate;
 
         void Start()
         {
@@ -648,6 +653,13 @@ namespace TheRusckoRestorationProject
             {
                 Destroy(gameObject);
             }
+            // Trigger messages come only on physics steps, which some frames lack, so the click
+            // that fits the plate held in the trigger is read here.
+            else if (!isFitted && heldPlate != null && heldPlate.gameObject.layer == LayerMask.NameToLayer("Wheel") && Input.GetMouseButtonDown(0))
+            {
+                Attach(heldPlate);
+                GUIassemble.Value = false;
+            }
         }
 
         void OnTriggerStay(Collider other)
@@ -656,12 +668,7 @@ namespace TheRusckoRestorationProject
             if (!isFitted && other.name == "Register Plate(Clone)" && other.gameObject.layer == LayerMask.NameToLayer("Wheel"))
             {
                 GUIassemble.Value = true;
-
-                if (Input.GetMouseButtonDown(0))
-                {
-                    Attach(other);
-                    GUIassemble.Value = false;
-                }
+                heldPlate = other;
             }
         }
 
@@ -670,6 +677,7 @@ namespace TheRusckoRestorationProject
             if (other.name == "Register Plate(Clone)")
             {
                 GUIassemble.Value = false;
+                heldPlate = null;
             }
         }
 
